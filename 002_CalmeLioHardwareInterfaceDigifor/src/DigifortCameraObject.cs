@@ -835,6 +835,21 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         /// <param name="preset">Preset ID</param>
         public void DoCameraPreset(int preset)
         {
+            try
+            {
+                // Sent through the running connection of the camera's server; a server with no
+                // connection, disabled or not started, sends nothing.
+                DigifortServerObject cameraServer = DigifortServerObject.FindObject(ServerID);
+                Communication.HttpClientCommunicationManager manager = Communication.CommunicationManager.FindObject(ServerID) as Communication.HttpClientCommunicationManager;
+                if (cameraServer != null && manager != null)
+                {
+                    manager.CallPreset(cameraServer.DigifortServerUnit, _digifortCameraUnit, preset);
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex.Message);
+            }
         }
        
 

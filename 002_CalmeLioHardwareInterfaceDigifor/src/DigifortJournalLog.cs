@@ -28,7 +28,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         /// </summary>
         static DigifortJournalLog()
         {
-            _lock = new Object();
+            _lock = new object();
             _serverMap = null;
             Initialize();
         }
@@ -124,7 +124,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                     DateTime dateTime = DateTime.Now.ToUniversalTime();
                     // ensure a valid journal log object
                     if (_journalLog == null)
-                        _journalLog = ClientServerConnection.Instance.CreateObject(typeof(DigifortJournalLog)) as IJournalLog;
+                        _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
                     else
                         _journalLog.ResetMessage();
 
@@ -258,7 +258,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                 {
                     // ensure a valid journal log object
                     if (_journalLog == null)
-                        _journalLog = ClientServerConnection.Instance.CreateObject(typeof(DigifortJournalLog)) as IJournalLog;
+                        _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
                     else
                         _journalLog.ResetMessage();
 
@@ -333,7 +333,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
             {
                 // ensure a valid journal log object
                 if (_journalLog == null)
-                    _journalLog = ClientServerConnection.Instance.CreateObject(typeof(DigifortJournalLog)) as IJournalLog;
+                    _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
                 else
                     _journalLog.ResetMessage();
 
@@ -388,7 +388,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
             {
                 // ensure a valid journal log object
                 if (_journalLog == null)
-                    _journalLog = ClientServerConnection.Instance.CreateObject(typeof(DigifortJournalLog)) as IJournalLog;
+                    _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
                 else
                     _journalLog.ResetMessage();
 

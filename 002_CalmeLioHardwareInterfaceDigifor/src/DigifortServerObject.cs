@@ -12,7 +12,7 @@ using SoftwareHouse.CrossFire.Common.Shared;
 using SoftwareHouse.CrossFire.Common.DataServiceLayer;
 using SoftwareHouse.CrossFire.Common.ClientInterfaceLayer;
 using SoftwareHouse.CrossFire.Common.Objects;
-using ServerComponent;
+using static CalmeLio.HardwareInterface.Digifort.HardwareInterface.ServerComponent;
 
 
 using CalmeLio.Object.Digifort.Objects;
@@ -41,8 +41,8 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         private static bool _bInitializeInProgress = true;
 
         
-        private static Object _csFindObjectByIPAddress = new Object();
-        private static Object _csFindObject = new Object();
+        private static object _csFindObjectByIPAddress = new object();
+        private static object _csFindObject = new object();
 
         public enum URLEnum
         {

@@ -160,13 +160,11 @@ namespace CalmeLio.Object.Digifort.Objects
                 // An unset camera type reads as AlarmCamera, not as the enum's zero value.
                 if (value == null) return VideoCameraType.AlarmCamera;
                 // The stored value is parsed from its string form rather than cast, so a value
-                // held as either a boxed int or a string converts; a value that is not an integer
-                // string throws FormatException here.
+                // held as a boxed int or an integer string converts.
                 return (VideoCameraType)int.Parse(value.ToString());
             }
-            // The enum is stored as is, while VideoCameraAlarm converts to int before storing; the
-            // getter above accepts both forms.
-            set { this["CameraType"] = value; }
+            // Stored as an int to match the Int32 column, as VideoCameraAlarm does.
+            set { this["CameraType"] = (int)value; }
         }
 
         /// <summary>

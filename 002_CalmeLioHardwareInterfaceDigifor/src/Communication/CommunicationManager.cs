@@ -28,7 +28,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
         /// <summary>
         /// Serializes preset calls so only one CallPreset runs at a time across all servers.
         /// </summary>
-        private static object _csPresetLock = new Object();
+        private static object _csPresetLock = new object();
 
         /// <summary>
         /// Gets the HTTP client object map.
