@@ -173,8 +173,7 @@ namespace CalmeLio.Object.Digifort.Objects
         /// <param name="loadContainer"></param>
         protected override void Initialize(bool loadContainer)
         {
-            // Any exception from base initialization is swallowed, so a failed initialization
-            // leaves the object as it was with no error reported to the caller.
+            // An exception from base initialization goes back to the caller.
             try
             {
                
@@ -183,6 +182,7 @@ namespace CalmeLio.Object.Digifort.Objects
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -194,12 +194,12 @@ namespace CalmeLio.Object.Digifort.Objects
         {
             try
             {
-                // Exceptions from base validation are swallowed here, so its failures do not reach
-                // the caller.
+                // Failures of base validation reach the caller, so invalid data is not saved.
                 base.Validate(currentOperator);
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -225,6 +225,7 @@ namespace CalmeLio.Object.Digifort.Objects
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -59,8 +59,8 @@ namespace CalmeLio.Object.Digifort.Objects
         }
 
         /// <summary>
-        /// Data service failures reach the caller; any other exception is traced and swallowed, so
-        /// the caller sees the delete as finished.
+        /// Data service failures reach the caller; any other exception is traced and then reaches
+        /// the caller too, so a failed delete is never seen as finished.
         /// </summary>
         protected override void Delete()
         {
@@ -75,6 +75,7 @@ namespace CalmeLio.Object.Digifort.Objects
             catch (Exception ex)
             {
                 Utilities.XFFormattedTrace(_traceSwitch, TraceLevel.Error, "Exception in DigifortServer.Delete(). Exception Details: {0}", ex.Message);
+                throw;
             }
         }
 
