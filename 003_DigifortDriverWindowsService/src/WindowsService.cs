@@ -159,7 +159,7 @@ namespace DigifortDriverWindowsService
         /// <summary>
         /// This is always called from ConnectToServer with _lockObject already held; re-entering
         /// the lock on the same thread does not block. If anything here throws, _loaded stays
-        /// false.
+        /// false and the service stops, since the connect timer is already disposed.
         /// </summary>
         private void StartProcess()
         {
@@ -181,6 +181,7 @@ namespace DigifortDriverWindowsService
             catch (Exception ex)
             {
                 Trace.WriteLine("DigifortDriverWindowsService.StartProcess got exception as " + ex.Message);
+                Stop();
             }
         }
 
@@ -312,13 +313,13 @@ namespace DigifortDriverWindowsService
             }
         }
         /// <summary>
-        /// If disconnected from Framework service, stop the driver
+        /// If disconnected from Framework service, stop the service, which stops the driver
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void ClientServerConnection_LostServerCommunication(object sender, EventArgs e)
         {
-            OnStop();
+            Stop();
         }
 
         public void UnhandledExceptionEventHandler(Object sender, UnhandledExceptionEventArgs e)
@@ -334,7 +335,7 @@ namespace DigifortDriverWindowsService
             // first.
             for (; exc != null; exc = exc.InnerException)
                 info.AppendFormat("\r\n\r\ntype={0}\r\n\r\nmessage={1}\r\n\r\nstack=\r\n{2}\r\n\r\n", exc.GetType().FullName, exc.Message, exc.StackTrace);
-            EventLog eventLog = new EventLog();
+            EventLog eventLog = new EventLog("Application") { Source = driverSrc };
 
             // The source is created under the Application log on first use; this needs
             // administrative rights, which the LocalSystem account from the installer provides.

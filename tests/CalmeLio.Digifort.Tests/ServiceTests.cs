@@ -61,6 +61,17 @@ namespace CalmeLio.Digifort.Tests
         }
 
         [Fact]
+        public void UnhandledExceptionIsLoggedAndStopsTheService()
+        {
+            NewServer(FreePort());
+            ConnectTick();
+
+            _service.UnhandledExceptionEventHandler(null, new UnhandledExceptionEventArgs(new InvalidOperationException("lost"), false));
+
+            Assert.Null(Field<ServerComponent>(_service, "_driverInstance"));
+        }
+
+        [Fact]
         public void TraceLevelUpdateSetsOnlyTheDriversSwitch()
         {
             ConnectTick();
