@@ -182,11 +182,9 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                 {
                     if (_serverCameraNameMap.ContainsKey(serverID))
                     {
-                        // The inner dictionary is used directly, not copied. ToArray runs outside
-                        // the lock, so a concurrent add or remove for this server can make it
-                        // throw. In that case the error is traced and null is returned instead of
-                        // an array.
-                        cameraList = _serverCameraNameMap[serverID];
+                        // The inner dictionary is copied under the lock, so a concurrent add or
+                        // remove for this server cannot disturb ToArray below.
+                        cameraList = new Dictionary<string, DigifortCameraObject>(_serverCameraNameMap[serverID]);
                     }
                 }
                 // If the server is not mapped, the result is an empty array. Null comes back only
@@ -313,9 +311,6 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                             cameraUnit.Dispose();
                         }
                     }
-                    // The collection is disposed only when it has items. If an exception is thrown
-                    // inside the loop, it is not disposed.
-                    dataCollection.Dispose();
                 }
             }
             // Catch exceptions
@@ -328,6 +323,14 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                 Trace.WriteLine(ServerComponent.DigifortTraceSwitch.TraceVerbose, strMessage);
                 // Log
                 ServerComponent.ErrorHandler.WriteLogEntry(strMessage, EventLogEntryType.Error);
+            }
+            finally
+            {
+                // The collection is disposed whether it has items or the loop throws.
+                if (dataCollection != null)
+                {
+                    dataCollection.Dispose();
+                }
             }
         }
 
@@ -344,9 +347,12 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
 
                 lock (_objectMap)
                 {
-                    // Only _objectMap is cleared. The name map keeps its entries until they are
-                    // removed or overwritten.
+                    // Both maps are cleared, so no name lookup finds a camera after shutdown.
                     _objectMap.Clear();
+                    lock (_serverCameraNameMap)
+                    {
+                        _serverCameraNameMap.Clear();
+                    }
                 }
                 // Unregister Client Callback
                 ClientServerConnection.Instance.UnregisterClientCallback(typeof(ObjectCreatedEventArgs), DigifortCameraObjectCreated);

@@ -17,8 +17,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
 {
     /// <summary>
     /// Static holder of one shared journal log object that every Journal method resets, fills and
-    /// posts; the manual-action and camera-state methods serialize on _lock, the two net-video
-    /// methods do not.
+    /// posts; every Journal method serializes on _lock.
     /// </summary>
     internal static class DigifortJournalLog
     {
@@ -59,11 +58,9 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
             }
             catch (Exception e) 
             {
-                // The formatted text is neither stored nor traced, so a failure here leaves no
-                // record.
-                string.Format(
+                Trace.WriteLine(string.Format(
                     CultureInfo.CurrentCulture,
-                    "Exception: JournalLogManager.Static.Initialize(). Exception Details: {0}", e.Message);
+                    "Exception: JournalLogManager.Static.Initialize(). Exception Details: {0}", e.Message));
             }
         }
 
@@ -99,8 +96,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                     {
 
                         // Started and object-state-changed actions are recorded as an object-state
-                        // add event, with the caller's code kept as text in the details message;
-                        // such entries are never sent, see the check before SetMessageCode.
+                        // add event, with the caller's code kept as text in the details message.
                         actionCode = JournalLogActionCode.SoftwareHouseObjectStateAddEvent;
                         // To store the StartEvent action code in detail message tag
                         detailsMessage = code.ToString();
@@ -212,31 +208,26 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                     else
                         codeValue = (int)actionCode;
 
-                    // Object-state add events skip SetMessageCode and Notify, so the message built
-                    // for them is never posted.
-                    if (actionCode != JournalLogActionCode.SoftwareHouseObjectStateAddEvent)
-                    {
-                        _journalLog.SetMessageCode(
-                            JournalXmlTagManualAction.MessageCode.ToString(),
-                            actionCode.ToString(),
-                            codeValue);
+                    _journalLog.SetMessageCode(
+                        JournalXmlTagManualAction.MessageCode.ToString(),
+                        actionCode.ToString(),
+                        codeValue);
 
-                        var args = new ObjectCreatedEventArgs(typeof(DigifortJournalLog), Guid.NewGuid(), "");
-                        // Posts the filled journal object to the client interface engine's Notify
-                        // service; the object is reused and reset by the next call, so it must not
-                        // be changed while the post is in progress.
-                        ClientServerConnection.Instance.ServiceRequest(
-                                                                        typeof(IClientInterfaceEngine).FullName,
-                                                                        "Notify",
-                                                                        new object[] { _journalLog, args, true });
-                    }
+                    var args = new ObjectCreatedEventArgs(typeof(DigifortJournalLog), Guid.NewGuid(), "");
+                    // Posts the filled journal object to the client interface engine's Notify
+                    // service; the object is reused and reset by the next call, so it must not
+                    // be changed while the post is in progress.
+                    ClientServerConnection.Instance.ServiceRequest(
+                                                                    typeof(IClientInterfaceEngine).FullName,
+                                                                    "Notify",
+                                                                    new object[] { _journalLog, args, true });
                 }
             }
             catch (Exception e)
             {
-                string.Format(
+                Trace.WriteLine(string.Format(
                     CultureInfo.CurrentCulture,
-                    "Journal.JournalManualAction got exception happened as {0} ", e.Message);
+                    "Journal.JournalManualAction got exception happened as {0} ", e.Message));
             }
         }
 
@@ -275,8 +266,8 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                     long expectedOffset = (nTicksSince1970 - nTicksCurrentTime) / 10000000;
 
                     // Set the Message time in local and UTC time
-                    _journalLog.MessageUTC = dateTime;
-                    _journalLog.MessageDateTime = dateTime;
+                    _journalLog.MessageUTC = dateTime.ToUniversalTime();
+                    _journalLog.MessageDateTime = dateTime.ToLocalTime();
                     _journalLog.ServerUTC = DateTime.UtcNow;
                     _journalLog.ServerDateTime = DateTime.Now;
 
@@ -321,8 +312,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         }
 
         /// <summary>
-        /// Journals network video activity of a camera; unlike the methods above it does not take
-        /// _lock, so a concurrent call can reset the shared object while it is being filled.
+        /// Journals network video activity of a camera at the time of the event.
         /// </summary>
         public static void JournalCameraObjectStateChanged(VideoCamera primaryObject,
            SoftwareHouse.CrossFire.Common.Shared.JournalLogNetVideoActivityCode code, DateTime time)
@@ -331,39 +321,40 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
 
             try
             {
-                // ensure a valid journal log object
-                if (_journalLog == null)
-                    _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
-                else
-                    _journalLog.ResetMessage();
+                lock (_lock)
+                {
+                    // ensure a valid journal log object
+                    if (_journalLog == null)
+                        _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
+                    else
+                        _journalLog.ResetMessage();
 
-                _journalLog.MessageType = JournalLogMessageTypes.NetVideoActivity.ToString();
-                _journalLog.MessageTypeId = (int)JournalLogMessageTypes.NetVideoActivity;
+                    _journalLog.MessageType = JournalLogMessageTypes.NetVideoActivity.ToString();
+                    _journalLog.MessageTypeId = (int)JournalLogMessageTypes.NetVideoActivity;
 
-                // The time parameter is ignored; the message is stamped with the current time.
-                _journalLog.MessageUTC = DateTime.UtcNow;
-                _journalLog.MessageDateTime = DateTime.Now;
+                    _journalLog.MessageUTC = time.ToUniversalTime();
+                    _journalLog.MessageDateTime = time.ToLocalTime();
 
-                // A null primaryObject throws on reading Name; the exception is caught and only
-                // traced.
-                _journalLog.PrimaryObject = primaryObject;
-                _journalLog.PrimaryObjectName = primaryObject.Name;
+                    // A null primaryObject throws on reading Name; the exception is caught and only
+                    // traced.
+                    _journalLog.PrimaryObject = primaryObject;
+                    _journalLog.PrimaryObjectName = primaryObject.Name;
 
-                _journalLog.AddObjectType(
-                    JournalXmlTagNetVideoActivity.ObjectType.ToString(),
-                    primaryObject.GetType());
+                    _journalLog.AddObjectType(
+                        JournalXmlTagNetVideoActivity.ObjectType.ToString(),
+                        primaryObject.GetType());
 
-                _journalLog.SetMessageCode(
-                    JournalXmlTagNetVideoActivity.MessageCode.ToString(),
-                    code.ToString(),
-                    (int)code);
+                    _journalLog.SetMessageCode(
+                        JournalXmlTagNetVideoActivity.MessageCode.ToString(),
+                        code.ToString(),
+                        (int)code);
 
-                var args = new ObjectCreatedEventArgs(typeof(DigifortJournalLog), Guid.NewGuid(), "");
-                ClientServerConnection.Instance.ServiceRequest(
-                                                                typeof(IClientInterfaceEngine).FullName,
-                                                                "Notify",
-                                                                new object[] { _journalLog, args, true });
-
+                    var args = new ObjectCreatedEventArgs(typeof(DigifortJournalLog), Guid.NewGuid(), "");
+                    ClientServerConnection.Instance.ServiceRequest(
+                                                                    typeof(IClientInterfaceEngine).FullName,
+                                                                    "Notify",
+                                                                    new object[] { _journalLog, args, true });
+                }
             }
             catch (Exception e)
             {
@@ -376,8 +367,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         }
 
         /// <summary>
-        /// Same as the camera variant, for a video server; it also runs outside _lock and also
-        /// ignores time.
+        /// Same as the camera variant, for a video server.
         /// </summary>
         public static void JournalServerObjectStateChanged(VideoServer primaryObject,
            SoftwareHouse.CrossFire.Common.Shared.JournalLogNetVideoActivityCode code, DateTime time)
@@ -386,36 +376,38 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
 
             try
             {
-                // ensure a valid journal log object
-                if (_journalLog == null)
-                    _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
-                else
-                    _journalLog.ResetMessage();
+                lock (_lock)
+                {
+                    // ensure a valid journal log object
+                    if (_journalLog == null)
+                        _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
+                    else
+                        _journalLog.ResetMessage();
 
-                _journalLog.MessageType = JournalLogMessageTypes.NetVideoActivity.ToString();
-                _journalLog.MessageTypeId = (int)JournalLogMessageTypes.NetVideoActivity;
+                    _journalLog.MessageType = JournalLogMessageTypes.NetVideoActivity.ToString();
+                    _journalLog.MessageTypeId = (int)JournalLogMessageTypes.NetVideoActivity;
 
-                _journalLog.MessageUTC = DateTime.UtcNow;
-                _journalLog.MessageDateTime = DateTime.Now;
+                    _journalLog.MessageUTC = time.ToUniversalTime();
+                    _journalLog.MessageDateTime = time.ToLocalTime();
 
-                _journalLog.PrimaryObject = primaryObject;
-                _journalLog.PrimaryObjectName = primaryObject.Name;
+                    _journalLog.PrimaryObject = primaryObject;
+                    _journalLog.PrimaryObjectName = primaryObject.Name;
 
-                _journalLog.AddObjectType(
-                    JournalXmlTagNetVideoActivity.ObjectType.ToString(),
-                    primaryObject.GetType());
+                    _journalLog.AddObjectType(
+                        JournalXmlTagNetVideoActivity.ObjectType.ToString(),
+                        primaryObject.GetType());
 
-                _journalLog.SetMessageCode(
-                    JournalXmlTagNetVideoActivity.MessageCode.ToString(),
-                    code.ToString(),
-                    (int)code);
+                    _journalLog.SetMessageCode(
+                        JournalXmlTagNetVideoActivity.MessageCode.ToString(),
+                        code.ToString(),
+                        (int)code);
 
-                var args = new ObjectCreatedEventArgs(typeof(DigifortJournalLog), Guid.NewGuid(), "");
-                ClientServerConnection.Instance.ServiceRequest(
-                                                                typeof(IClientInterfaceEngine).FullName,
-                                                                "Notify",
-                                                                new object[] { _journalLog, args, true });
-
+                    var args = new ObjectCreatedEventArgs(typeof(DigifortJournalLog), Guid.NewGuid(), "");
+                    ClientServerConnection.Instance.ServiceRequest(
+                                                                    typeof(IClientInterfaceEngine).FullName,
+                                                                    "Notify",
+                                                                    new object[] { _journalLog, args, true });
+                }
             }
             catch (Exception e)
             {

@@ -68,6 +68,7 @@ namespace CalmeLio.Digifort.Tests
             Assert.True(WaitUntil(() => Stored(lobby).Videoloss && Stored(lobby).Alarmin && Stored(gate).Motion));
             Assert.False(Stored(lobby).Motion || Stored(gate).Videoloss || Stored(gate).Alarmin);
             Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc), DigifortCameraObject.FindObject(lobby.ObjectID).VideoLossTime);
+            Assert.Contains(Host.JournalEntries, e => e.MessageCode == "CameraVideoLossBegin" && e.MessageUTC == new DateTime(2026, 1, 2, 3, 4, 5));
 
             _fake.Events.Enqueue("<Event Camera=\"Lobby\" Type=\"VideoLoss\" State=\"End\" Time=\"2026-01-02T03:05:00Z\"/>");
             Assert.True(WaitUntil(() => !Stored(lobby).Videoloss));

@@ -2,9 +2,11 @@ namespace CalmeLio.Digifort.Tests
 {
     using System;
     using System.Linq;
+    using System.Reflection;
     using CalmeLio.HardwareInterface.Digifort.HardwareInterface;
     using CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication;
     using CalmeLio.Object.Digifort.Objects;
+    using SoftwareHouse.CrossFire.Common.ObjectDefinitions;
     using SoftwareHouse.CrossFire.Common.Objects;
     using Xunit;
 
@@ -129,6 +131,36 @@ namespace CalmeLio.Digifort.Tests
             Assert.Equal(
                 new[] { "CameraVideoLossBegin Plain", "CameraVideoLossEnd Plain", "CameraAlarmInBegin Alarmed", "CameraAlarmInEnd Alarmed", "CameraMotionBegin Moving" },
                 Host.JournalEntries.Skip(before).Select(e => e.MessageCode + " " + e.PrimaryObjectName));
+        }
+
+        private static readonly Type Journal = typeof(ServerComponent).Assembly.GetType("CalmeLio.HardwareInterface.Digifort.HardwareInterface.DigifortJournalLog");
+
+        [Fact]
+        public void JournalMakesANewEntryObjectWhenItHasNone()
+        {
+            Connect();
+            DigifortCamera camera = NewCamera(NewServer(FreePort()), "Lobby");
+            Journal.GetField("_journalLog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            int before = Host.JournalEntries.Count;
+
+            Set(camera, "Videoloss", true);
+
+            Assert.Equal("CameraVideoLossBegin", Host.JournalEntries.Skip(before).Single().MessageCode);
+        }
+
+        [Fact]
+        public void JournalPostsStartedManualActionsAndUtcStateTimes()
+        {
+            DigifortCamera camera = new DigifortCamera { Name = "Lobby" };
+            DateTime local = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Local);
+            int before = Host.JournalEntries.Count;
+
+            Journal.GetMethod("JournalManualAction").Invoke(null, new object[] { new ManualAction { Name = "Reset" }, ManualActionStatus.started, JournalLogActionCode.SoftwareHouseManualActionStop, camera.ObjectKey, "Lobby" });
+            Journal.GetMethod("JournalObjectStateChangedCamera").Invoke(null, new object[] { camera, Enum.ToObject(Journal.Assembly.GetType("CalmeLio.HardwareInterface.Digifort.HardwareInterface.Journal.DigifortCameraLog"), 1), local, default(JournalLogProcessControlEnum) });
+
+            JournalLog[] entries = Host.JournalEntries.Skip(before).ToArray();
+            Assert.Equal("SoftwareHouseObjectStateAddEvent Reset", entries[0].MessageCode + " " + entries[0].PrimaryObjectName);
+            Assert.Equal(new object[] { local.ToUniversalTime(), DateTimeKind.Utc, local }, new object[] { entries[1].MessageUTC, entries[1].MessageUTC.Kind, entries[1].MessageDateTime });
         }
     }
 }
