@@ -62,7 +62,7 @@ namespace CalmeLio.Digifort.Tests
             AxDigiLiveCore live = Field<AxDigiLiveCore>(editor, "axDigiLiveCore1");
             Button preview = Field<Button>(editor, "btnPreview");
             Assert.True(preview.Enabled);
-            Assert.Equal("NA:S,AD:127.0.0.1,PO:8600,US:YWRtaW4=, PW:c2VjcmV0,CM:2;", live.ConnectionString);
+            Assert.Equal("NA:S,AD:127.0.0.1,PO:8600,US:YWRtaW4=,PW:c2VjcmV0,CM:2;", live.ConnectionString);
 
             _enabled.Checked = false;
             Assert.False(live.Connected || preview.Enabled);
@@ -110,20 +110,24 @@ namespace CalmeLio.Digifort.Tests
         public void SavingNumbersTheCameraAndSetsAddressAndType()
         {
             DigifortServer server = NewServer(FreePort());
-            NewCamera(server, "Lobby");
-            NewCamera(server, "LOBBY");
-            NewCamera(server, "Gate");
+            DigifortCamera lobby = Save(new DigifortCamera { Name = "Lobby", ServerID = server.ObjectID, Number = 1 });
+            Save(new DigifortCamera { Name = "LOBBY", ServerID = server.ObjectID, Number = 2 });
+            Save(new DigifortCamera { Name = "Gate", ServerID = server.ObjectID, Number = 3 });
             DigifortCamera camera = new DigifortCamera { ServerID = server.ObjectID };
             DigifortCameraEditor editor = ShowEditor(camera);
             ComboBox type = AllControls(editor).OfType<ComboBox>().First();
 
             type.SelectedIndex = 1;
             ((IClientComponentControlEvents)editor).Saving(_form, new SaveObjectEventArgs());
-            Assert.Equal(new object[] { 3, "127.0.0.1", VideoCameraType.PTZ }, new object[] { camera.Number, camera.IPAddress, camera.CameraType });
+            Assert.Equal(new object[] { 4, "127.0.0.1", VideoCameraType.PTZ }, new object[] { camera.Number, camera.IPAddress, camera.CameraType });
 
             type.SelectedIndex = 0;
             ((IClientComponentControlEvents)editor).Saving(_form, new SaveObjectEventArgs());
             Assert.Equal(VideoCameraType.Fixed, camera.CameraType);
+
+            DigifortCamera existing = Stored(lobby);
+            ((IClientComponentControlEvents)ShowEditor(existing)).Saving(_form, new SaveObjectEventArgs());
+            Assert.Equal(1, existing.Number);
         }
 
         [Fact]
@@ -136,6 +140,7 @@ namespace CalmeLio.Digifort.Tests
 
             viewer.DataObject = Stored(camera);
             Assert.Equal("Lobby", live.Camera);
+            Assert.Equal("NA:S,AD:127.0.0.1,PO:8600,US:YWRtaW4=,PW:c2VjcmV0,CM:2;", live.ConnectionString);
 
             Set(server, "Enabled", false);
             viewer.DataObject = Stored(camera);

@@ -42,7 +42,7 @@ namespace Digifort.Client
                     UTF8Encoding encoding = new UTF8Encoding();
                     string u = Convert.ToBase64String(encoding.GetBytes(server.UserID));
                     string pwd = Convert.ToBase64String(encoding.GetBytes(server.DecodedPassword));
-                    axDigiLiveCore1.Connect("NA:" + server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + u + ", PW:" + pwd + ",CM:2;", 5, true, false);
+                    axDigiLiveCore1.Connect("NA:" + server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + u + ",PW:" + pwd + ",CM:2;", 5, true, false);
                 }
             }
         }

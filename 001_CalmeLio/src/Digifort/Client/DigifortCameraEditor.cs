@@ -6,6 +6,7 @@ using SoftwareHouse.CrossFire.Common.ClientInterfaceLayer;
 using CalmeLio.Object.Digifort.Objects;
 using SoftwareHouse.CrossFire.Common.VideoObjectDefinitions;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.ComponentModel;
@@ -53,13 +54,17 @@ namespace Digifort.Client
                     axDigiLiveCore1.Disconnect();
                     axDigiLiveCore1.Dispose();
                 }
+            }
+            catch (Exception) { }
+            finally
+            {
+                // Released even when the live-video control fails to disconnect or dispose.
                 if (disposing && (components != null))
                 {
                     components.Dispose();
                 }
                 base.Dispose(disposing);
             }
-            catch (Exception) { }
         }
 
         private void InitializeComponent()
@@ -214,7 +219,7 @@ namespace Digifort.Client
                     string u = Convert.ToBase64String(encoding.GetBytes(server.UserID));
                     string pwd = Convert.ToBase64String(encoding.GetBytes(server.DecodedPassword));
                     axDigiLiveCore1.SetContextMenus(4, 0);
-                    String serverString = "NA:"+server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + u + ", PW:" + pwd + ",CM:2;";
+                    String serverString = "NA:"+server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + u + ",PW:" + pwd + ",CM:2;";
                     // Any earlier session is dropped before reconnecting, so repeated preview
                     // clicks never stack connections.
                     axDigiLiveCore1.Disconnect();
@@ -345,23 +350,33 @@ namespace Digifort.Client
                             if (server.Container[i] is DigifortCamera)
                             {
                                 DigifortCamera Camera = (server.Container[i] as DigifortCamera);
-                                // Names are compared without regard to case as quoted tokens, so
-                                // cameras with duplicate names count once; for example "Lobby" and
-                                // "LOBBY" both become 'LOBBY'.
+                                // Names are compared without regard to case as quoted tokens; for
+                                // example "Lobby" and "LOBBY" both become 'LOBBY'.
                                 if (cameraName.Contains("'" + Camera.Name.ToUpper() + "'") == false)
                                 {
                                     cameraName += "'" + Camera.Name.ToUpper() + "';";
-                                    CI.Add(Camera.Number); 
+                                }
+                                // The numbers of all other cameras are taken, duplicate names included.
+                                if (Camera.ObjectID != VC.ObjectID)
+                                {
+                                    CI.Add(Camera.Number);
                                 }
                             }
                         }
                     }
-                    // With three distinct names already on the server, the number becomes 4; this
-                    // count includes the camera being edited if it is already in the container.
-                    VC.Number = CI.Count + 1;
-                    // Reached even when server is null; the exception that follows is swallowed
-                    // and the number set above is kept.
-                    VC.IPAddress = server.IPAddress;
+                    // A camera keeps a number that no other camera on the server has; otherwise it
+                    // takes the one after the count of the other cameras or after their highest
+                    // number, whichever is greater, so 4 with three other cameras numbered 1 to 3.
+                    if (VC.Number < 1 || CI.Contains(VC.Number))
+                    {
+                        VC.Number = Math.Max(CI.Count, CI.DefaultIfEmpty().Max()) + 1;
+                    }
+                    // With no server found there is no address to set; the camera type below is
+                    // still set.
+                    if (server != null)
+                    {
+                        VC.IPAddress = server.IPAddress;
+                    }
                 }
                 // Index 1 of the type combo box maps to PTZ and any other index maps to Fixed.
                 if (cameraTypeCboBox.SelectedIndex == 1)
