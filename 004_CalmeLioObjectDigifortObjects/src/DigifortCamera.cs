@@ -174,16 +174,8 @@ namespace CalmeLio.Object.Digifort.Objects
         protected override void Initialize(bool loadContainer)
         {
             // An exception from base initialization goes back to the caller.
-            try
-            {
-               
-                //Call base initializer
-                base.Initialize(loadContainer);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            //Call base initializer
+            base.Initialize(loadContainer);
         }
 
         /// <summary>
@@ -192,41 +184,27 @@ namespace CalmeLio.Object.Digifort.Objects
         /// <param name="currentOperator"></param>
         protected override void Validate(IDataServiceObject currentOperator)
         {
-            try
-            {
-                // Failures of base validation reach the caller, so invalid data is not saved.
-                base.Validate(currentOperator);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Failures of base validation reach the caller, so invalid data is not saved.
+            base.Validate(currentOperator);
         }
 
         public override void CopyTo(IDataServiceObject newObject)
         {
-            try
-            {
-                // Only another DigifortCamera receives settings; a null or other target is left
-                // untouched.
-                if (newObject == null || !(newObject is DigifortCamera))
-                    return;
+            // Only another DigifortCamera receives settings; a null or other target is left
+            // untouched.
+            if (newObject == null || !(newObject is DigifortCamera))
+                return;
 
-                DigifortCamera newDigifortCamera = newObject as DigifortCamera;
-                // Only camera type and enabled state are copied, along with the state images;
-                // name, description, full-screen view and the alarm, motion and alarm-input flags
-                // stay as the new object has them.
-                newDigifortCamera.CameraType = this.CameraType;
-                newDigifortCamera.Enabled = this.Enabled;
+            DigifortCamera newDigifortCamera = newObject as DigifortCamera;
+            // Only camera type and enabled state are copied, along with the state images;
+            // name, description, full-screen view and the alarm, motion and alarm-input flags
+            // stay as the new object has them.
+            newDigifortCamera.CameraType = this.CameraType;
+            newDigifortCamera.Enabled = this.Enabled;
                 
-                // Runs after the property copies, and is skipped if either assignment above
-                // throws.
-                ObjectUtils.CopyStateImages(this, newObject);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Runs after the property copies, and is skipped if either assignment above
+            // throws.
+            ObjectUtils.CopyStateImages(this, newObject);
         }
 
         /// <summary>

@@ -333,7 +333,6 @@ namespace Digifort.Client
         void IClientComponentControlEvents.Saving(object sender, SaveObjectEventArgs args)
         {
             int i;
-            string cameraName = "";
             List<int> CI = null;
             try
             {
@@ -350,12 +349,6 @@ namespace Digifort.Client
                             if (server.Container[i] is DigifortCamera)
                             {
                                 DigifortCamera Camera = (server.Container[i] as DigifortCamera);
-                                // Names are compared without regard to case as quoted tokens; for
-                                // example "Lobby" and "LOBBY" both become 'LOBBY'.
-                                if (cameraName.Contains("'" + Camera.Name.ToUpper() + "'") == false)
-                                {
-                                    cameraName += "'" + Camera.Name.ToUpper() + "';";
-                                }
                                 // The numbers of all other cameras are taken, duplicate names included.
                                 if (Camera.ObjectID != VC.ObjectID)
                                 {
