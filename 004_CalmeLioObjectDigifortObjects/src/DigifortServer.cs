@@ -180,7 +180,7 @@ namespace CalmeLio.Object.Digifort.Objects
         [ToolTipText(typeof(DigifortServer), "DigifortServerLivePortToolTipText")]
         [UserSelectable(UserSelectableParams.None)]
         [PersistentProperty("LivePort", DbType.Int32, Nullable = true, IsIndex = false, DefaultValue = 8600)]
-        [ControlIntegerRangeValidation(0, 2147483647)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         public override int LivePort
         {
             // Unset reads as int.MinValue rather than the persisted default 8600, so callers can
@@ -201,7 +201,7 @@ namespace CalmeLio.Object.Digifort.Objects
         [ToolTipText(typeof(DigifortServer), "DigifortServerRemotePortToolTipText")]
         [UserSelectable(UserSelectableParams.None)]
         [PersistentProperty("RemotePort", DbType.Int32, Nullable = true, IsIndex = false, DefaultValue = 8601)]
-        [ControlIntegerRangeValidation(0, 2147483647)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         public override int RemotePort
         {
             // Unset reads as int.MinValue, not the persisted default 8601.
@@ -219,7 +219,7 @@ namespace CalmeLio.Object.Digifort.Objects
         [ToolTipText(typeof(DigifortServer), "DigifortServerAlarmPortToolTipText")]
         [UserSelectable(UserSelectableParams.Add)]
         [PersistentProperty("AlarmPort", DbType.Int32, Nullable = true, IsIndex = false, DefaultValue = 5003)]
-        [ControlIntegerRangeValidation(0, 2147483647)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         public override int AlarmPort
         {
             // Unset reads as int.MinValue, not the persisted default 5003.
@@ -251,7 +251,7 @@ namespace CalmeLio.Object.Digifort.Objects
         }
 
         [UserSelectable(UserSelectableParams.None)]
-        [ControlIntegerRangeValidation(0, 2147483647)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         [UserInterfaceProperty(ControlType = UIType.TextBox, QuickSearch = true)]
         [PersistentProperty("PollPeriod", DbType.Int32, Nullable = true, IsIndex = false, DefaultValue = 100)]
         [ToolTipText(typeof(DigifortServer), "DigifortServerPollPeriodToolTipText")]
@@ -272,7 +272,7 @@ namespace CalmeLio.Object.Digifort.Objects
 
         [ToolTipText(typeof(DigifortServer), "DigifortServerCommFailDelayToolTipText")]
         [PersistentProperty("CommFailDelay", DbType.Int32, Nullable = true, IsIndex = false, DefaultValue = 10)]
-        [ControlIntegerRangeValidation(0, 2147483647)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         [UserSelectable(UserSelectableParams.Add)]
         public override int CommFailDelay
         {
@@ -292,7 +292,7 @@ namespace CalmeLio.Object.Digifort.Objects
         [ToolTipText(typeof(DigifortServer), "DigifortServerAdjustFrameRateToolTipText")]
         [PersistentProperty("AdjustFrameRate", DbType.Int32, Nullable = true, IsIndex = false, DefaultValue = 0)]
         [UserInterfaceProperty(ControlType = UIType.Combobox)]
-        public override SoftwareHouse.CrossFire.Common.Shared.Utilities.AdjustFrameRateEnum AdjustFrameRate
+        public override Utilities.AdjustFrameRateEnum AdjustFrameRate
         {
             // Stored as Int32. An unset value reads as -1 cast to the enum, which differs from the
             // persisted default 0.
@@ -325,7 +325,7 @@ namespace CalmeLio.Object.Digifort.Objects
             }
         }
 
-        [ControlIntegerRangeValidation(0, 0x7fffffff)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         [UserSelectable(UserSelectableParams.Add)]
         [ToolTipText(typeof(DigifortServer), "DigifortServerCodecTypeToolTipText")]
         [PersistentProperty("CodecType", DbType.Int32, Nullable = true, IsIndex = false)]
@@ -359,7 +359,7 @@ namespace CalmeLio.Object.Digifort.Objects
             }
         }
 
-        [ControlIntegerRangeValidation(0, 0x7fffffff)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         [PersistentProperty("TimeSyncAt", DbType.Int32, Nullable = true, IsIndex = false, DefaultValue = 0)]
         [ToolTipText(typeof(DigifortServer), "DigifortServerTimeSyncAtToolTipText")]
         [DynamicView(typeof(DigifortServer), DynamicViewColumnType.DateTimeSpan)]
@@ -379,7 +379,7 @@ namespace CalmeLio.Object.Digifort.Objects
             }
         }
 
-        [ControlIntegerRangeValidation(0, 0x7fffffff)]
+        [ControlIntegerRangeValidation(0, int.MaxValue)]
         [UserSelectable(UserSelectableParams.Add)]
         [NoAuditDetail(NoAuditDetailAttributeOptions.DetailAsAdditionalInformation)]
         [PersistentProperty("AlarmRecordRate", DbType.Int32, Nullable = true, IsIndex = false)]
@@ -468,8 +468,7 @@ namespace CalmeLio.Object.Digifort.Objects
                 }
                 else
                 {
-                    ObjectKey key = new ObjectKey(typeof(SoftwareHouse.CrossFire.Common.Objects.TimeZone), this.TimeZoneID);
-                    return key;
+                    return new ObjectKey(typeof(SoftwareHouse.CrossFire.Common.Objects.TimeZone), this.TimeZoneID);
                 }
             }
 
