@@ -152,7 +152,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
             }
             return null;
         }
-        public static DigifortCameraObject FindObjectByCameraNoAndServer(int serverObjectID, string cameraName)
+        public static DigifortCameraObject FindObjectByCameraNameAndServer(int serverObjectID, string cameraName)
         {
             try
             {                
@@ -447,15 +447,15 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         /// <param name="args">Event arguments</param>
         public static void DigifortCameraObjectChanged(object sender, EventArgs args)
         {
-            DigifortCamera digi_cameraDetials = null;
+            DigifortCamera digi_cameraDetails = null;
             DigifortCameraObject digi_cameraObject=null;
             DigifortServerObject digi_serverObject = null;
             DigifortCamera digi_camera = null;
             ActionItem actionItem = null;
             ScheduleItem scheduleItem = null;
-            ObjectChangedEventArgs eventArgs = null; ;
+            ObjectChangedEventArgs eventArgs = null;
             PropertyChangedEventArgs[] changedProps=null;
-            bool flag;
+            bool isAlarmInEnabled;
             bool isMotionEnabled;
             try
             {
@@ -472,9 +472,9 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                         string.Format(CultureInfo.InvariantCulture, "Null: DigifortCameraObject.Static.DigifortServerObjectChanged(). 'eventArgs' object null"));
                     return;
                 }
-                digi_cameraDetials = sender as DigifortCamera;
+                digi_cameraDetails = sender as DigifortCamera;
                 // Null check...
-                if (digi_cameraDetials == null)
+                if (digi_cameraDetails == null)
                 {
                     Trace.WriteLineIf(ServerComponent.DigifortTraceSwitch.TraceVerbose,
                         string.Format(CultureInfo.InvariantCulture, "Null: DigifortCameraObject.Static.DigifortServerObjectChanged().  object not found"));
@@ -484,23 +484,23 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
 
                 Trace.WriteLineIf(ServerComponent.DigifortTraceSwitch.TraceVerbose,
                        string.Format(CultureInfo.InvariantCulture, "Enter: DigifortCameraObject.Static.DigifortServerObjectChanged(). DigifortOutput Name: '{0}'",
-                       digi_cameraDetials.Name));
-                if (!digi_cameraDetials.Template)
+                       digi_cameraDetails.Name));
+                if (!digi_cameraDetails.Template)
                 {
                     //Refresh Camera Element
                     //Ensure Camera Object Exist
                     // - If not then Create.
-                    digi_cameraObject = FindObject(digi_cameraDetials.ObjectID);
+                    digi_cameraObject = FindObject(digi_cameraDetails.ObjectID);
                     if (digi_cameraObject != null)
                     {
                         // The cached unit is replaced with a fresh fetch by key, so Name, ServerID
                         // and Enabled read below reflect the changed record. If the fetch returns
                         // null, every later use of _digifortCameraUnit throws, and ObjectID, Name
                         // and ServerID of this instance fail from then on.
-                        digi_cameraObject._digifortCameraUnit = ClientServerConnection.Instance.FindObject(digi_cameraDetials.ObjectKey, true) as DigifortCamera;
+                        digi_cameraObject._digifortCameraUnit = ClientServerConnection.Instance.FindObject(digi_cameraDetails.ObjectKey, true) as DigifortCamera;
                         changedProps = eventArgs.ChangedProperties;
                        
-                        digi_serverObject = DigifortServerObject.FindObject(digi_cameraDetials.ServerID);
+                        digi_serverObject = DigifortServerObject.FindObject(digi_cameraDetails.ServerID);
                         
                         // A camera whose server object is not mapped is refreshed but none of its
                         // property changes are processed. This includes a Name change, so the name
@@ -534,7 +534,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                                 // The old name comes from the change record because the map is
                                 // keyed by name. The old key has to be removed before the new one
                                 // is added, or the stale entry stays and
-                                // FindObjectByCameraNoAndServer keeps resolving the old name. The
+                                // FindObjectByCameraNameAndServer keeps resolving the old name. The
                                 // new name is read from the refreshed unit set above.
                                 RemoveServerCameraMap(digi_cameraObject.ServerID, (string)propertyChange.OldValue);
                                 AddServerCameraMapDictionary(digi_cameraObject.ServerID, digi_cameraObject.Name, digi_cameraObject);
@@ -565,7 +565,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                             //Check for Alarmin change for logging
                             if (propertyChange.Property == "Alarmin" && digi_serverObject.DigifortServerUnit.Enabled)
                             {
-                                 flag = false;
+                                 isAlarmInEnabled = false;
                                
                                 // The camera is loaded again here, rather than reusing the unit
                                 // above, so that its Container holds the action items scanned
@@ -575,7 +575,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                                 {
                                     if (digi_camera.Container != null && digi_camera.Container.Count > 0)
                                     {
-                                        // The flag is set if any action item on the camera has
+                                        // isAlarmInEnabled is set if any action item on the camera has
                                         // PropertyName "VideoCameraAlarm", PropertyValue "4" and
                                         // an active schedule. Several matching items give the same
                                         // result as one. No match, an empty container or a
@@ -595,7 +595,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                                                     // inactive.
                                                     if (scheduleItem != null && scheduleItem.Active && actionItem.PropertyValue == "4")
                                                     {
-                                                        flag = true;
+                                                        isAlarmInEnabled = true;
                                                     }
                                                 }
                                             }
@@ -603,7 +603,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                                     }
                                 }
 
-                                if (flag)
+                                if (isAlarmInEnabled)
                                 {
                                     if ((bool)propertyChange.NewValue)
                                     {
@@ -668,7 +668,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                         // A change for a camera not yet in the map is handled as a create. The
                         // entry is added and its states are reset, and this change itself is not
                         // journalled.
-                        DigifortCameraObjectCreated(digi_cameraDetials, null);
+                        DigifortCameraObjectCreated(digi_cameraDetails, null);
                     }
                 }
             }
@@ -685,14 +685,14 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
             }
             finally
             {
-                digi_cameraDetials = null;
+                digi_cameraDetails = null;
                 digi_cameraObject = null;
                 digi_serverObject = null;
                 digi_camera = null;
                 actionItem = null;
                 scheduleItem = null;
                 eventArgs = null;
-                changedProps = null; ;
+                changedProps = null;
             }     
         }
 

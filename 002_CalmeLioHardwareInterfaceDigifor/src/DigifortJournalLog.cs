@@ -117,7 +117,6 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                         actionCode = code;
                     }
 
-                    DateTime dateTime = DateTime.Now.ToUniversalTime();
                     // ensure a valid journal log object
                     if (_journalLog == null)
                         _journalLog = ClientServerConnection.Instance.CreateObject(typeof(JournalLog)) as IJournalLog;
@@ -236,7 +235,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         /// choose how the entry is handled.
         /// </summary>
         public static void JournalObjectStateChangedCamera(
-                                                    DigifortCamera type,
+                                                    DigifortCamera camera,
                                                     DigifortCameraLog journalLogStateCode,
                                                     DateTime dateTime,
                                                     JournalLogProcessControlEnum journalLogOption)
@@ -256,15 +255,6 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                     _journalLog.MessageType = JournalLogMessageTypes.ObjectStateChanged.ToString();
                     _journalLog.MessageTypeId = (int)JournalLogMessageTypes.ObjectStateChanged;
 
-                    DateTime currentTime = DateTime.Now;
-                    DateTime currentTimeUTC = currentTime.ToUniversalTime();
-
-                    // expectedOffset is the UTC offset in whole seconds, for example -10800 at
-                    // UTC+3, since 10,000,000 ticks make one second; it is computed but not used.
-                    long nTicksSince1970 = currentTimeUTC.Ticks;
-                    long nTicksCurrentTime = DateTime.Now.Ticks;
-                    long expectedOffset = (nTicksSince1970 - nTicksCurrentTime) / 10000000;
-
                     // Set the Message time in local and UTC time
                     _journalLog.MessageUTC = dateTime.ToUniversalTime();
                     _journalLog.MessageDateTime = dateTime.ToLocalTime();
@@ -272,8 +262,8 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                     _journalLog.ServerDateTime = DateTime.Now;
 
                     _journalLog.PersistOption = journalLogOption;
-                    _journalLog.PrimaryObjectKey = type.ObjectKey;
-                    _journalLog.PrimaryObjectName = type.Name;
+                    _journalLog.PrimaryObjectKey = camera.ObjectKey;
+                    _journalLog.PrimaryObjectName = camera.Name;
 
                     _journalLog.AddMessageItem(
                         JournalXmlTagObjectChangedState.MethodCode.ToString(),
@@ -281,7 +271,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
 
                     _journalLog.AddObjectType(
                         JournalXmlTagObjectChangedState.ObjectType.ToString(),
-                        type.GetType());
+                        camera.GetType());
 
                     _journalLog.SetMessageCode(
                         JournalXmlTagObjectChangedState.MessageCode.ToString(),

@@ -29,7 +29,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         private string _deviceURL;
         private DigifortServer _digifortServerUnit = null;
         private bool _online = false;
-        private bool _isIntialConnection = false; 
+        private bool _isInitialConnection = false; 
         private DateTime _lastKeepAliveTime;
         private static Dictionary<int, DigifortServerObject> _objectMap = new Dictionary<int, DigifortServerObject>();
 
@@ -54,7 +54,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         public DigifortServerObject(DigifortServer server)
         {
             _digifortServerUnit = server;
-            _isIntialConnection = false; 
+            _isInitialConnection = false; 
 
             AddDictionary(server.ObjectID, this);
             ConstructURL();
@@ -70,8 +70,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         //Prepare the event monitor URL of the server
         public string ConstructURL()
         {
-            _deviceURL = "";
-            _deviceURL = _deviceURL + "http://" + _digifortServerUnit.IPAddress + ":" + _digifortServerUnit.RemotePort + "/Interface/Events/Monitor?ResponseFormat=XML";
+            _deviceURL = "http://" + _digifortServerUnit.IPAddress + ":" + _digifortServerUnit.RemotePort + "/Interface/Events/Monitor?ResponseFormat=XML";
             return _deviceURL;
         }
 
@@ -96,16 +95,16 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         {
             try
             {
-                DigifortServerObject[] cameras;
+                DigifortServerObject[] servers;
 
                 lock (_objectMap)
                 {
                     // The values are copied to an array while the lock is held, so callers can
                     // walk the result while other threads change the map.
-                    cameras = _objectMap.Values.ToArray();
+                    servers = _objectMap.Values.ToArray();
                 }
 
-                return cameras;
+                return servers;
             }
             catch (Exception ex)
             {
@@ -191,10 +190,10 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         #endregion
 
         #region FIRST CONNECTION
-        public bool IsIntialConnection
+        public bool IsInitialConnection
         {
-            get { return _isIntialConnection; }
-            set { _isIntialConnection = value; }
+            get { return _isInitialConnection; }
+            set { _isInitialConnection = value; }
         }
         #endregion
 
@@ -248,24 +247,24 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                 string strTemplate = "Template=?";
                 // This fills the single "?" in the template query, so only non-template servers
                 // are asked for.
-                object[] arguments = { (bool)false };
+                object[] arguments = { false };
 
-                IDataServiceCollection Servercollection = (IDataServiceCollection)ClientServerConnection.Instance.FindCollection(typeof(DigifortServer), strTemplate, arguments);
-                if (Servercollection != null && Servercollection.Count > 0)
+                IDataServiceCollection serverCollection = (IDataServiceCollection)ClientServerConnection.Instance.FindCollection(typeof(DigifortServer), strTemplate, arguments);
+                if (serverCollection != null && serverCollection.Count > 0)
                 {
 
                     // Each element is cast and used on its own, without loading its container
                     // while enumerating.
-                    Servercollection.LoadContainerOnEnumeration = false;
-                    for (int index = 0; index < Servercollection.Count; index++)
+                    serverCollection.LoadContainerOnEnumeration = false;
+                    for (int index = 0; index < serverCollection.Count; index++)
                     {
-                        DigifortServer objServer = (DigifortServer)Servercollection[index];
+                        DigifortServer objServer = (DigifortServer)serverCollection[index];
                         if (objServer != null)
                         {
                             // Only non-template objects whose class is exactly DigifortServer are
                             // loaded, so objects of derived classes returned by the query are
                             // skipped.
-                            if (objServer.Template == false && ((DataServiceObject)objServer).ClassType == typeof(DigifortServer))
+                            if (objServer.Template == false && objServer.ClassType == typeof(DigifortServer))
                             {
                                 // The creation handler is reused for the startup load with null
                                 // args. That handler does not read args.
@@ -277,7 +276,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
                         }
                     }
 
-                    Servercollection = null;
+                    serverCollection = null;
                 }
             }
             catch (Exception ex)

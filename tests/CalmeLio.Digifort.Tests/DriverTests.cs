@@ -92,8 +92,8 @@ namespace CalmeLio.Digifort.Tests
             Assert.False(Stored(camera).Videoloss || Stored(camera).Alarmin);
 
             Set(camera, "Name", "Hall");
-            Assert.NotNull(DigifortCameraObject.FindObjectByCameraNoAndServer(server.ObjectID, "Hall"));
-            Assert.Null(DigifortCameraObject.FindObjectByCameraNoAndServer(server.ObjectID, "Lobby"));
+            Assert.NotNull(DigifortCameraObject.FindObjectByCameraNameAndServer(server.ObjectID, "Hall"));
+            Assert.Null(DigifortCameraObject.FindObjectByCameraNameAndServer(server.ObjectID, "Lobby"));
 
             Set(camera, "Motion", true);
             Set(camera, "Enabled", false);

@@ -64,7 +64,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
         /// </summary>
         static public void UnInitialize()
         {
-            object[] digifortServerArray;
+            object[] httpClientManagers;
             string errorMessage = string.Format(
                                                     CultureInfo.InvariantCulture,
                                                     "Enter: CommunicationManager.Static.UnInitialize()");
@@ -74,11 +74,11 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
 
                 // Iterates a snapshot of the values, because TerminateHTTPClientCommunication
                 // removes entries from the map during the loop.
-                digifortServerArray = FindAllObjects();
+                httpClientManagers = FindAllObjects();
 
-                foreach (HttpClientCommunicationManager Server in digifortServerArray)
+                foreach (HttpClientCommunicationManager httpClientManager in httpClientManagers)
                 {
-                    TerminateHTTPClientCommunication(Server.ObjectID);
+                    TerminateHTTPClientCommunication(httpClientManager.ObjectID);
                 }
             }
             catch (Exception ex)
@@ -155,7 +155,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
             // Restarts rather than duplicates: any existing connection for this ID is stopped
             // first, so calling this twice keeps at most one manager per server.
             HttpClientCommunicationManager httpClientCommunicationManager = null;
-            DigifortServerObject digifortServerObject = (DigifortServerObject)DigifortServerObject.FindObject(controllerID);
+            DigifortServerObject digifortServerObject = DigifortServerObject.FindObject(controllerID);
 
             if (digifortServerObject == null)
             {
@@ -201,12 +201,10 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
                                                                                     CultureInfo.InvariantCulture,
                                                                                     "Enter: CommunicationManager.Static.TerminateTCPClientCommunication()."
                                                                                     + "digifortServerObject Name: '{0}'",
-                                                                                    httpClientCommunicationManager.digifortServerObject.ObjectName));
+                                                                                    httpClientCommunicationManager.DigifortServerObject.ObjectName));
                     // Communication is stopped before the entry is removed, so a lookup during
                     // shutdown still finds the manager.
                     httpClientCommunicationManager.TerminateCommunication();
-
-                    DigifortServerObject digifortServerObjectTemp = (DigifortServerObject)DigifortServerObject.FindObject(controllerID);
 
                     CommunicationManager.RemoveObject(controllerID);
 

@@ -27,7 +27,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
             _digifortServerObject = digifortServerObject;
         }
 
-        public DigifortServerObject digifortServerObject
+        public DigifortServerObject DigifortServerObject
         {
             get { return _digifortServerObject; }
         }
@@ -113,7 +113,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
                     if (online != true)
                     {
                         online = true;
-                        _digifortServerObject.IsIntialConnection = true;
+                        _digifortServerObject.IsInitialConnection = true;
                         _digifortServerObject.SetOnlineStatus(true);
                     }
                     ApplyEvents(answer);
@@ -139,7 +139,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface.Communication
                 document.LoadXml(answer);
                 foreach (XmlElement element in document.GetElementsByTagName("Event"))
                 {
-                    DigifortCameraObject camera = DigifortCameraObject.FindObjectByCameraNoAndServer(ObjectID, element.GetAttribute("Camera"));
+                    DigifortCameraObject camera = DigifortCameraObject.FindObjectByCameraNameAndServer(ObjectID, element.GetAttribute("Camera"));
                     if (camera == null)
                     {
                         continue;
