@@ -45,7 +45,7 @@ namespace DigifortDriverWindowsService
         /// </summary>
         private Timer _checkServiceTimer = null;
 
-        private CalmeLio.HardwareInterface.Digifort.HardwareInterface.ServerComponent _driverInstance = null;
+        private ServerComponent _driverInstance = null;
 
         /// <summary>
         /// Constructor of Service class
@@ -85,7 +85,7 @@ namespace DigifortDriverWindowsService
 
                     // The flag stays false if the framework service is not installed, so a missing
                     // service stops this one just as a stopped service does.
-                    bool Serv_Comp_Fram = false;
+                    bool frameworkRunning = false;
                     ServiceController[] scService = ServiceController.GetServices();
                     foreach (ServiceController scTemp in scService)
                     {
@@ -93,13 +93,13 @@ namespace DigifortDriverWindowsService
                         {
                             if (scTemp.Status == ServiceControllerStatus.Running)
                             {
-                                Serv_Comp_Fram = true;
+                                frameworkRunning = true;
                             }
                             break;
                         }
                     }
 
-                    if (Serv_Comp_Fram == true)
+                    if (frameworkRunning == true)
                     {
                         // Both timers fire at once on pool threads, but their callbacks wait on
                         // _lockObject until OnStart releases it.
@@ -171,7 +171,7 @@ namespace DigifortDriverWindowsService
                     _traceLogger.TraceLevelUpdatedEvent += TraceSwitchEventHandler;
                     AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionEventHandler;
 
-                    _driverInstance = new CalmeLio.HardwareInterface.Digifort.HardwareInterface.ServerComponent();
+                    _driverInstance = new ServerComponent();
 
                     _driverInstance.Connect();
 
@@ -211,23 +211,15 @@ namespace DigifortDriverWindowsService
                         if (fieldInfo.FieldType == typeof(TraceSwitch))
                         {
                             // Get the trace switch object instance using reflection
-                            TraceSwitch traceSwitch = null;
-                            try
-                            {
-                                // The target is null because the fields are static.
-                                traceSwitch = (TraceSwitch)type.InvokeMember(fieldInfo.Name,
-                                                                             BindingFlags.Static
-                                                                             | BindingFlags.Public
-                                                                             | BindingFlags.NonPublic
-                                                                             | BindingFlags.GetField,
-                                                                             null,
-                                                                             null,
-                                                                             null);
-                            }
-                            catch (Exception)
-                            { 
-                                throw;
-                            }
+                            // The target is null because the fields are static.
+                            TraceSwitch traceSwitch = (TraceSwitch)type.InvokeMember(fieldInfo.Name,
+                                                                                     BindingFlags.Static
+                                                                                     | BindingFlags.Public
+                                                                                     | BindingFlags.NonPublic
+                                                                                     | BindingFlags.GetField,
+                                                                                     null,
+                                                                                     null,
+                                                                                     null);
 
                             if (traceSwitch != null
                                 && traceSwitch.DisplayName == switchName)
@@ -283,7 +275,7 @@ namespace DigifortDriverWindowsService
             {
                 lock (_lockObject)
                 {
-                    bool IsStop = false;
+                    bool frameworkStopped = false;
                     ServiceController[] scService = ServiceController.GetServices();
                     foreach (ServiceController scTemp in scService)
                     {
@@ -291,7 +283,7 @@ namespace DigifortDriverWindowsService
                         {
                             if (scTemp.Status != ServiceControllerStatus.Running)
                             {
-                                IsStop = true;
+                                frameworkStopped = true;
                                 break;
                             }
                             else
@@ -301,7 +293,7 @@ namespace DigifortDriverWindowsService
                         }
                     }
                     //if there is no Framework Service Running then stop the Driver too
-                    if (IsStop == true)
+                    if (frameworkStopped == true)
                     {
                         this.Stop();
                     }
@@ -324,12 +316,11 @@ namespace DigifortDriverWindowsService
 
         public void UnhandledExceptionEventHandler(Object sender, UnhandledExceptionEventArgs e)
         {
-            string driverSrc = string.Format(System.Globalization.CultureInfo.InvariantCulture, "CalmeLio.HardwareInterface.Digifort.HardwareInterface");
+            string driverSrc = "CalmeLio.HardwareInterface.Digifort.HardwareInterface";
             StringBuilder info = new StringBuilder("\r\n\r\nUnhandledException logged by UnhandledExceptionModule.dll:\r\n\r\nappId=");
             String appId = (String)AppDomain.CurrentDomain.GetData(".appId");
             if (appId != null) info.Append(appId);  //can be null for console apps, etc.
-            Exception exc = null;
-            exc = (Exception)e.ExceptionObject;
+            Exception exc = (Exception)e.ExceptionObject;
 
             // Each level of the InnerException chain adds one type/message/stack block, outermost
             // first.
