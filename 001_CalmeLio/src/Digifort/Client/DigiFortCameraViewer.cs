@@ -40,9 +40,9 @@ namespace Digifort.Client
                 {
                     // The same connection string as the editor's preview.
                     UTF8Encoding encoding = new UTF8Encoding();
-                    string u = Convert.ToBase64String(encoding.GetBytes(server.UserID));
+                    string user = Convert.ToBase64String(encoding.GetBytes(server.UserID));
                     string pwd = Convert.ToBase64String(encoding.GetBytes(server.DecodedPassword));
-                    axDigiLiveCore1.Connect("NA:" + server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + u + ",PW:" + pwd + ",CM:2;", 5, true, false);
+                    axDigiLiveCore1.Connect("NA:" + server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + user + ",PW:" + pwd + ",CM:2;", 5, true, false);
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace Digifort.Client
         private TextBox cameraNameTxtBox;
         private VideoServer server;
         private int serverId;
-        private bool chk;
+        private bool connected;
         /// <summary>
         /// Takes the handle as int, so Handle is narrowed with ToInt32 before the call.
         /// </summary>
@@ -174,14 +174,14 @@ namespace Digifort.Client
             try{
                 // Template cameras have no server, so the preview button is hidden and no
                 // connection is made.
-                if (((object)base.DataObject as VideoCamera).Template)
+                if ((base.DataObject as VideoCamera).Template)
                 {
                     btnPreview.Visible = false;
                 }
                 else
                 {
                     axDigiLiveCore1.OnConnectionComplete += new EventHandler(axDigiLiveCore1_OnConnectionComplete);
-                    serverId = ((object)base.DataObject as VideoCamera).ServerID;
+                    serverId = (base.DataObject as VideoCamera).ServerID;
                     server = ClientServerConnection.Instance.FindObject(typeof(DigifortServer), serverId) as VideoServer;
 
                     try
@@ -204,7 +204,7 @@ namespace Digifort.Client
             {
             }
         }
-        private void displayCamera()
+        private void DisplayCamera()
         {
             try
             {
@@ -216,14 +216,14 @@ namespace Digifort.Client
                     UTF8Encoding encoding = new UTF8Encoding();
                     // User and password are sent Base64-encoded from UTF-8 bytes; for example "ab"
                     // becomes "YWI=".
-                    string u = Convert.ToBase64String(encoding.GetBytes(server.UserID));
+                    string user = Convert.ToBase64String(encoding.GetBytes(server.UserID));
                     string pwd = Convert.ToBase64String(encoding.GetBytes(server.DecodedPassword));
                     axDigiLiveCore1.SetContextMenus(4, 0);
-                    String serverString = "NA:"+server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + u + ",PW:" + pwd + ",CM:2;";
+                    String serverString = "NA:"+server.Name + ",AD:" + server.IPAddress + ",PO:" + server.LivePort + ",US:" + user + ",PW:" + pwd + ",CM:2;";
                     // Any earlier session is dropped before reconnecting, so repeated preview
                     // clicks never stack connections.
                     axDigiLiveCore1.Disconnect();
-                    chk = axDigiLiveCore1.Connect(serverString, 5, true, false);
+                    connected = axDigiLiveCore1.Connect(serverString, 5, true, false);
                 }
                 else
                 {
@@ -243,7 +243,7 @@ namespace Digifort.Client
         {
             try
             {
-                bool m_answer;
+                bool added;
                 switch (m.Msg)
                 {
                     case WM_CONNECTCOMMAND:
@@ -256,8 +256,8 @@ namespace Digifort.Client
                                 axDigiLiveCore1.MatrixScreenStyle = 1399;
                                 // The camera is looked up by the server name and the text in the
                                 // name box, trimmed; a false result shows the error label.
-                                m_answer = axDigiLiveCore1.MatrixAddObject(4, server.Name, cameraNameTxtBox.Text.Trim(), -1);
-                                if (!m_answer)
+                                added = axDigiLiveCore1.MatrixAddObject(4, server.Name, cameraNameTxtBox.Text.Trim(), -1);
+                                if (!added)
                                 {
                                     lblError.Visible = true;
                                 }
@@ -297,7 +297,7 @@ namespace Digifort.Client
                 {
 
                     btnPreview.Enabled = true;
-                    displayCamera();
+                    DisplayCamera();
                 }
                 else
                 {
@@ -314,7 +314,7 @@ namespace Digifort.Client
         {
             try
             {
-                displayCamera();
+                DisplayCamera();
             }
             catch
             {
@@ -333,14 +333,14 @@ namespace Digifort.Client
         void IClientComponentControlEvents.Saving(object sender, SaveObjectEventArgs args)
         {
             int i;
-            List<int> CI = null;
+            List<int> otherNumbers = null;
             try
             {
-                VideoCamera VC = (object)base.DataObject as VideoCamera;
+                VideoCamera camera = base.DataObject as VideoCamera;
                 server = ClientServerConnection.Instance.FindObject(typeof(DigifortServer), serverId) as VideoServer;
-                CI = new List<int>();
+                otherNumbers = new List<int>();
                 // The camera number is set only for non-template cameras.
-                if (!VC.Template)
+                if (!camera.Template)
                 {
                     if (server != null && server.Container.Count > 0)
                     {
@@ -348,11 +348,11 @@ namespace Digifort.Client
                         {
                             if (server.Container[i] is DigifortCamera)
                             {
-                                DigifortCamera Camera = (server.Container[i] as DigifortCamera);
+                                DigifortCamera otherCamera = (server.Container[i] as DigifortCamera);
                                 // The numbers of all other cameras are taken, duplicate names included.
-                                if (Camera.ObjectID != VC.ObjectID)
+                                if (otherCamera.ObjectID != camera.ObjectID)
                                 {
-                                    CI.Add(Camera.Number);
+                                    otherNumbers.Add(otherCamera.Number);
                                 }
                             }
                         }
@@ -360,15 +360,15 @@ namespace Digifort.Client
                     // A camera keeps a number that no other camera on the server has; otherwise it
                     // takes the one after the count of the other cameras or after their highest
                     // number, whichever is greater, so 4 with three other cameras numbered 1 to 3.
-                    if (VC.Number < 1 || CI.Contains(VC.Number))
+                    if (camera.Number < 1 || otherNumbers.Contains(camera.Number))
                     {
-                        VC.Number = Math.Max(CI.Count, CI.DefaultIfEmpty().Max()) + 1;
+                        camera.Number = Math.Max(otherNumbers.Count, otherNumbers.DefaultIfEmpty().Max()) + 1;
                     }
                     // With no server found there is no address to set; the camera type below is
                     // still set.
                     if (server != null)
                     {
-                        VC.IPAddress = server.IPAddress;
+                        camera.IPAddress = server.IPAddress;
                     }
                 }
                 // Index 1 of the type combo box maps to PTZ and any other index maps to Fixed.
@@ -381,7 +381,7 @@ namespace Digifort.Client
                     VideoCamera.CameraType = VideoCameraType.Fixed;
                 }
 
-                if (VC.Template)
+                if (camera.Template)
                 {
                     return;
                 }

@@ -34,8 +34,7 @@ namespace CalmeLio.Client.Digifort.ClientComponent
             {
                 // A new editor is built on every read of this property, so callers get a fresh
                 // control each time.
-                DigifortCameraEditor d = new DigifortCameraEditor();
-                return d;
+                return new DigifortCameraEditor();
             }
         }
 
@@ -46,8 +45,7 @@ namespace CalmeLio.Client.Digifort.ClientComponent
             get
             {
                 // Like the edit UI, each read returns a new viewer instance.
-                DigiFortCameraViewer v = new DigiFortCameraViewer();
-                return v;
+                return new DigiFortCameraViewer();
             }
         }
 

@@ -16,13 +16,11 @@ namespace CalmeLio.Client.Digifort.ClientComponent.Action
     {
         public ResetInput()
         {
-            CalmeLio.Object.Digifort.Objects.ResetInput ResetInput = new CalmeLio.Object.Digifort.Objects.ResetInput();
+            CalmeLio.Object.Digifort.Objects.ResetInput resetInput = new CalmeLio.Object.Digifort.Objects.ResetInput();
             // Restricts the action to DigifortCamera targets.
-            ResetInput.TargetType = typeof(DigifortCamera).FullName;
-            // Inside this constructor the name ResetInput refers to the local variable, but typeof
-            // still resolves to this configuration class.
-            ResetInput.ConfigurationType = typeof(ResetInput).FullName;
-            this.ActionObject = ResetInput;
+            resetInput.TargetType = typeof(DigifortCamera).FullName;
+            resetInput.ConfigurationType = typeof(ResetInput).FullName;
+            this.ActionObject = resetInput;
         }
 
 
@@ -30,8 +28,7 @@ namespace CalmeLio.Client.Digifort.ClientComponent.Action
         {
             get
             {
-                Control c = base.Editor;
-                return c;
+                return base.Editor;
             }
         }
 
