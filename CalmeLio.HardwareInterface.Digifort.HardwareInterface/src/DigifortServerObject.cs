@@ -205,7 +205,7 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         }
         #endregion
 
-        #region ID ADDRESS
+        #region IP ADDRESS
         internal string IPAddress
         {
             get { return _digifortServerUnit.IPAddress; }
@@ -608,24 +608,24 @@ namespace CalmeLio.HardwareInterface.Digifort.HardwareInterface
         #region Event triggering macros
 
         //Sets the server online/offline
-        public void SetOnlineStatus(bool Online)
+        public void SetOnlineStatus(bool online)
         {
 
             try
             {
-                _online = Online;
+                _online = online;
 
-                if (Online)
+                if (online)
                 {
                     // Online and VideoServerAlarm are written in one update, so the reconnect
                     // alarm and the online flag change together.
-                    ClientServerConnection.Instance.UpdateObject(this._digifortServerUnit.ObjectKey, new string[] { "Online", "VideoServerAlarm" }, new object[] { Online, VideoServerAlarm.ServerReconnected });
+                    ClientServerConnection.Instance.UpdateObject(this._digifortServerUnit.ObjectKey, new string[] { "Online", "VideoServerAlarm" }, new object[] { online, VideoServerAlarm.ServerReconnected });
                 }
                 else
                 {
                     // Going offline raises the disconnect alarm in the same update that clears
                     // Online.
-                    ClientServerConnection.Instance.UpdateObject(this._digifortServerUnit.ObjectKey, new string[] { "Online", "VideoServerAlarm" }, new object[] { Online, VideoServerAlarm.ServerDisconnected });
+                    ClientServerConnection.Instance.UpdateObject(this._digifortServerUnit.ObjectKey, new string[] { "Online", "VideoServerAlarm" }, new object[] { online, VideoServerAlarm.ServerDisconnected });
 
                 }
                 
